@@ -1,5 +1,7 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // the scene is static: one test at a time
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,5 +23,23 @@ public class GameTests
 		Assert.Equal("60", Scene.plane.throttleText.text);
 		Scene.Run("50");
 		Assert.True(float.Parse(Scene.plane.speedText.text) > speed);
+	}
+
+	static string[] Debris() => Object.FindObjectsOfType<NetworkPartController>().Select(d => d.name).ToArray();
+
+	[Fact]
+	public void BodyHitWhileFiringCrashesThePlane()
+	{
+		Scene.Run("Space");
+		Scene.Run("3");
+		Scene.Run("hit Plane/Body Terrain");
+		PlaneController pc = Scene.plane;
+		Assert.True(pc.cameraController.isCrashed);
+		Assert.True(pc.rb.isKinematic);
+		Assert.False(pc.isAlive);
+		Assert.Equal("-15", pc.scoreText.text);
+		Assert.Equal(new[] { "Elevator(Clone)", "Rudder(Clone)", "Wing(Clone)", "Propellor(Clone)", "Body(Clone)" }, Debris());
+		Assert.Equal("Body(Clone)", pc.cameraController.plane.name);
+		Assert.False(pc.body.gameObject.activeInHierarchy);
 	}
 }

@@ -138,7 +138,7 @@ public class PlaneCollisionController : MonoBehaviour
 			if(child.name != "Body" && child.name != "Main Camera" && child.name != "Canvas")
 			{
 				PlaneCollisionController childPCC = child.GetComponent<PlaneCollisionController>();
-				if (childPCC.isAttached)
+				if (childPCC != null && childPCC.isAttached)
 				{
 					childPCC.isAttached = false;
 					childPCC.DestroyedNotBody();
