@@ -25,8 +25,8 @@ public static class Scene
 				Terrain tile = new GameObject(x == 0 && z == 0 ? "Terrain" : "Terrain_" + at).AddComponent<Terrain>();
 				tile.transform.position = at;
 				tile.size = 1000f;
-				// two corner tiles stand higher, for respawning to avoid
-				tile.height = Math.Abs(x + z) == 2000 ? 60f : 0f;
+				// every other tile stands higher, for respawning to avoid
+				tile.height = Math.Abs(x + z) == 1000 ? 0f : 60f;
 			}
 		}
 		GameObject manager = new GameObject("NetworkManager");
