@@ -123,6 +123,7 @@ public class GameTests
 		CameraController cam = Plane.cameraController;
 		Assert.Equal("Terrain", cam.GetClosestCurrentTerrain(new Vector3(500f, 0f, 500f)).name);
 		Assert.Equal("Terrain_(-1000.0, 0.0, 1000.0)", cam.GetClosestCurrentTerrain(new Vector3(-500f, 0f, 1500f)).name);
+		Assert.Equal("Terrain_(-1000.0, 0.0, -1000.0)", cam.GetClosestCurrentTerrain(new Vector3(-1000f, 0f, -1000f)).name);
 		Assert.Null(cam.GetClosestCurrentTerrain(new Vector3(2500f, 0f, 0f)));
 		Plane.transform.position = new Vector3(2500f, -20f, 0f);
 		Scene.Run("2");

@@ -95,7 +95,7 @@ public class CameraController : MonoBehaviour
 		}
 		else if (Mathf.Sign(playerPos.x) == -1)
 		{
-			for (int i = 0; i >= playerPos.x; i -= 1000)
+			for (int i = 0; i > playerPos.x; i -= 1000)
 			{
 				xPos = i - 1000;
 			}
@@ -110,7 +110,7 @@ public class CameraController : MonoBehaviour
 		}
 		else if (Mathf.Sign(playerPos.z) == -1)
 		{
-			for (int i = 0; i >= playerPos.z; i -= 1000)
+			for (int i = 0; i > playerPos.z; i -= 1000)
 			{
 				zPos = i - 1000;
 			}
