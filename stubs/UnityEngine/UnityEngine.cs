@@ -82,7 +82,7 @@ namespace UnityEngine
 		public static Color white => new Color(1f, 1f, 1f);
 	}
 
-	public enum Space { World, Self }
+	public enum Space { Self }
 	public enum ForceMode { Force, VelocityChange }
 	public enum KeyCode { Space, A, D, E, Q, S, W, UpArrow, DownArrow, Mouse0, Mouse1 }
 
