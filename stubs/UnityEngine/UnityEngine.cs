@@ -258,7 +258,7 @@ namespace UnityEngine
 	{
 		internal bool started;
 
-		public void StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
+		public void StartCoroutine(IEnumerator routine) => PlayerLoop.Resume(this, routine);
 	}
 
 	public class Transform : Component, IEnumerable
@@ -369,9 +369,9 @@ namespace UnityEngine
 
 		public float SampleHeight(Vector3 worldPosition) => height;
 
-		internal static bool BelowGround(Vector3 p, out Terrain under)
+		internal static bool BelowGround(Terrain[] tiles, Vector3 p, out Terrain under)
 		{
-			under = activeTerrains.FirstOrDefault(t => p.x >= t.transform.position.x && p.x <= t.transform.position.x + t.size && p.z >= t.transform.position.z && p.z <= t.transform.position.z + t.size);
+			under = tiles.FirstOrDefault(t => p.x >= t.transform.position.x && p.x <= t.transform.position.x + t.size && p.z >= t.transform.position.z && p.z <= t.transform.position.z + t.size);
 			return under != null && p.y < under.SampleHeight(p);
 		}
 	}
@@ -410,9 +410,10 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance)
 		{
 			direction = direction / Vector3.Magnitude(direction);
+			Terrain[] tiles = Terrain.activeTerrains;
 			for (float d = 0f; d <= maxDistance; d++)
 			{
-				if (Terrain.BelowGround(origin + direction * d, out _))
+				if (Terrain.BelowGround(tiles, origin + direction * d, out _))
 				{
 					return true;
 				}
@@ -442,13 +443,14 @@ namespace UnityEngine
 				t.position = position;
 				t.rotation = rotation;
 			}
+			Terrain[] tiles = Terrain.activeTerrains;
 			foreach (GameObject o in PlayerLoop.Live())
 			{
 				if (o.destroyed || !o.components.Any(c => PlayerLoop.Message(c, "OnCollisionEnter") != null))
 				{
 					continue;
 				}
-				bool below = Terrain.BelowGround(o.transform.position, out Terrain under);
+				bool below = Terrain.BelowGround(tiles, o.transform.position, out Terrain under);
 				if (below && !o.below)
 				{
 					PlayerLoop.Collide(o, under.gameObject);
@@ -555,10 +557,8 @@ namespace UnityEngine
 			}
 		}
 
-		// runs at once up to the first yield
-		internal static void StartCoroutine(MonoBehaviour owner, IEnumerator steps) => Resume(owner, steps);
-
-		static void Resume(MonoBehaviour owner, IEnumerator steps)
+		// runs a coroutine up to its next yield
+		internal static void Resume(MonoBehaviour owner, IEnumerator steps)
 		{
 			if (steps.MoveNext())
 			{
