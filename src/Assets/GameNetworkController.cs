@@ -60,12 +60,12 @@ public class GameNetworkController : NetworkBehaviour
 
 			#region Instantiate random object
 			GameObject instantiatedObject = Instantiate(targetObject);
-			NetworkServer.Spawn(instantiatedObject);
 			instantiatedObject.transform.position = randomPos;
 			instantiatedObject.transform.eulerAngles = new Vector3(
 				0,
 				Random.Range(0, 360),
 				0);
+			NetworkServer.Spawn(instantiatedObject);
 
 			instantiatedObject.GetComponent<NetworkTargetController>().gameNetworkController = this;
 			#endregion

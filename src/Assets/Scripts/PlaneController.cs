@@ -155,7 +155,7 @@ public class PlaneController : NetworkBehaviour {
 		if (isLocalPlayer) {
 			x = speeds[0];
 			if (!cameraController.isCrashed) {
-				if (propellorTR.parent = transform) {
+				if (propellorTR.parent == transform) {
 					propellorTR.Rotate (Vector3.forward * (throttle * 1.13f + 20f), Space.Self);
 				}
 					
