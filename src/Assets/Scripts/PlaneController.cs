@@ -391,9 +391,9 @@ public class PlaneController : NetworkBehaviour {
 			bullCont = bullet.GetComponent<BulletController> () as BulletController;
 			PlaneController pC = plane.GetComponent<PlaneController> () as PlaneController;
 			bullCont.planeController = pC;
-			bullCont.NetworksenderID = senderID;
-			bullCont.Networkposition = bulPos[i];
-			bullCont.Networkrotation = bulRot[i] / 5;
+			bullCont.senderID = senderID;
+			bullCont.position = bulPos[i];
+			bullCont.rotation = bulRot[i] / 5;
 			bullet.transform.parent = plane.transform;
 			NetworkServer.SpawnWithClientAuthority (bullet, plane);
 		}
