@@ -53,8 +53,7 @@ public class CameraController : MonoBehaviour
 			}
 			else
 			{
-				Vector3 right = plane.transform.right;
-				Vector3 posToSet = plane.transform.position + right * planeDistance.x +
+				Vector3 posToSet = plane.transform.position + plane.transform.right * planeDistance.x +
 					plane.transform.up * planeDistance.y + plane.transform.forward * planeDistance.z;
 				if (posToSet.y < minHeight)
 				{

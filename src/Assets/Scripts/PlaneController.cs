@@ -388,8 +388,8 @@ public class PlaneController : NetworkBehaviour {
 			GameObject bullet;
 			BulletController bullCont;
 			bullet = Instantiate (spawnablePrefabs["Bullet"]);
-			bullCont = bullet.GetComponent<BulletController> () as BulletController;
-			PlaneController pC = plane.GetComponent<PlaneController> () as PlaneController;
+			bullCont = bullet.GetComponent<BulletController> ();
+			PlaneController pC = plane.GetComponent<PlaneController> ();
 			bullCont.planeController = pC;
 			bullCont.senderID = senderID;
 			bullCont.position = bulPos[i];
@@ -408,7 +408,7 @@ public class PlaneController : NetworkBehaviour {
 		Vector3 cameraPos = cameraController.transform.InverseTransformPoint (transform.position + transform.TransformDirection (200f, 0f, 0f));
 		cameraPos = (cameraPos * 5.55f) / 200f;
 		Vector2 cursorPos = new Vector2 (cameraPos.x, cameraPos.y) / canvasScale;
-		cursor.localPosition = (Vector3)cursorPos;
+		cursor.localPosition = cursorPos;
 		List<GameObject> toBeRemoved = new List<GameObject> ();
 		foreach (KeyValuePair<GameObject,GameObject> entry in playerMarkers) {
 			if (!markerTargs.Contains (entry.Key)) {
@@ -543,7 +543,7 @@ public class PlaneController : NetworkBehaviour {
 		} else if (speed <= 37f) {
 			output = 1f/(1f+Mathf.Exp(-speed/4f + 3f));
 		} else if (speed > 37f) {
-			output = output = 1f/(1f + Mathf.Exp(speed/2f-60f));
+			output = 1f/(1f + Mathf.Exp(speed/2f-60f));
 		}
 		return output;
 	}
