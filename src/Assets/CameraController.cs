@@ -31,8 +31,8 @@ public class CameraController : MonoBehaviour
 	{
 		try
 		{
-			float distToGround = GetClosestCurrentTerrain(transform.position).SampleHeight(transform.position);
-			minHeight = distToGround + 5;
+			float groundHeight = GetClosestCurrentTerrain(transform.position).SampleHeight(transform.position);
+			minHeight = groundHeight + 5;
 		}
 		catch (System.NullReferenceException)
 		{

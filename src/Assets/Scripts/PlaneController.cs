@@ -66,7 +66,7 @@ public class PlaneController : NetworkBehaviour {
 
 	private float[] speeds;
 	private Vector3 locVel;
-	private float x;
+	private float forwardSpeed;
 
 	private float initYaw;
 	private float initPitch;
@@ -140,7 +140,7 @@ public class PlaneController : NetworkBehaviour {
 			StartPosRot ();
 			locVel = transform.InverseTransformDirection (rb.velocity);
 			speeds = new float[] { locVel.x, locVel.y, locVel.z };
-			x = speeds [0];
+			forwardSpeed = speeds [0];
 			throttleText.text = throttle.ToString ();
 			gameObject.tag = "LocalPlayer";
 			sC.UpdatePlayerSettings(new ServerController.PlayerStatList {playerID = sC.netId, isAlive = true, eA = true, rA = true, bA = true, wA = true, pA = true, score = 0});
@@ -153,7 +153,7 @@ public class PlaneController : NetworkBehaviour {
 
 	private void Update () {
 		if (isLocalPlayer) {
-			x = speeds[0];
+			forwardSpeed = speeds[0];
 			if (!cameraController.isCrashed) {
 				if (propellorTR.parent == transform) {
 					propellorTR.Rotate (Vector3.forward * (throttle * 1.13f + 20f), Space.Self);
@@ -228,11 +228,11 @@ public class PlaneController : NetworkBehaviour {
 			} else {
 				altitudeText.color = Color.white;
 			}
-			if (x <= 15f) {
+			if (forwardSpeed <= 15f) {
 				speedText.color = Color.red;
-			} else if (x <= 20f) {
+			} else if (forwardSpeed <= 20f) {
 				speedText.color = Color.yellow;
-			} else if (x >= 80f) {
+			} else if (forwardSpeed >= 80f) {
 				speedText.color = Color.yellow;
 			} else {
 				speedText.color = Color.white;
@@ -283,7 +283,7 @@ public class PlaneController : NetworkBehaviour {
 					rb.AddForceAtPosition (new Vector3 (0f, 0.05f, 0f), (transform.position + transform.TransformDirection (new Vector3 (10f, 0f, 0f))));
 				}
 
-				Vector3 localRel = new Vector3 (rollForce * rollMult + rollOffset, yawForce * yawMult + yawOffset, pitchForce * pitchMult + pitchOffset) * Time.fixedDeltaTime * SpeedMultiplier (x);
+				Vector3 localRel = new Vector3 (rollForce * rollMult + rollOffset, yawForce * yawMult + yawOffset, pitchForce * pitchMult + pitchOffset) * Time.fixedDeltaTime * SpeedMultiplier (forwardSpeed);
 
 				rb.AddRelativeTorque (localRel);
 				rb.AddRelativeForce (localForce);
@@ -374,11 +374,11 @@ public class PlaneController : NetworkBehaviour {
 
 	[Command]
 	public void CmdSpawnBullets(GameObject plane, float speed, Vector3 rVel, float calledTime, NetworkInstanceId senderID) {
-		float someNum = 0f;
-		Vector3[] bulPos = { new Vector3(10f + speed * someNum, 0f, 2f), 
-			new Vector3(10f + speed * someNum, 0f, -2f), 
-			new Vector3(10f + speed * someNum, 1f, 0f),
-			new Vector3(10f + speed * someNum, -1f, 0f)};
+		float leadTime = 0f;
+		Vector3[] bulPos = { new Vector3(10f + speed * leadTime, 0f, 2f), 
+			new Vector3(10f + speed * leadTime, 0f, -2f), 
+			new Vector3(10f + speed * leadTime, 1f, 0f),
+			new Vector3(10f + speed * leadTime, -1f, 0f)};
 		Vector3[] bulRot = {new Vector3(0f, -2f, 0f),
 			new Vector3(0f, 2f, 0f),
 			new Vector3(0f, 0f, 1f),
@@ -405,9 +405,9 @@ public class PlaneController : NetworkBehaviour {
 
 	public void MarkPlayers () {
 		GameObject[] markerTargs = GameObject.FindGameObjectsWithTag ("NonLocalPlayer");
-		Vector3 cameraPos = cameraController.transform.InverseTransformPoint (transform.position + transform.TransformDirection (200f, 0f, 0f));
-		cameraPos = (cameraPos * 5.55f) / 200f;
-		Vector2 cursorPos = new Vector2 (cameraPos.x, cameraPos.y) / canvasScale;
+		Vector3 aimPoint = cameraController.transform.InverseTransformPoint (transform.position + transform.TransformDirection (200f, 0f, 0f));
+		aimPoint = (aimPoint * 5.55f) / 200f;
+		Vector2 cursorPos = new Vector2 (aimPoint.x, aimPoint.y) / canvasScale;
 		cursor.localPosition = cursorPos;
 		List<GameObject> toBeRemoved = new List<GameObject> ();
 		foreach (KeyValuePair<GameObject,GameObject> entry in playerMarkers) {
@@ -435,21 +435,21 @@ public class PlaneController : NetworkBehaviour {
 
 
 		foreach (GameObject targ in markerTargs) {
-			Vector3 velok;
-			velok = default(Vector3);
+			Vector3 targVel;
+			targVel = default(Vector3);
 			PlaneController targPC = null;
 			try {
 				targPC = targ.GetComponent<PlaneController>();
-				velok = targPC.rb.velocity;
+				targVel = targPC.rb.velocity;
 			} catch {
-				velok = targ.GetComponent<NetworkTargetController> ().rb.velocity;
+				targVel = targ.GetComponent<NetworkTargetController> ().rb.velocity;
 			}
 			// estimated travel time
 			float timeToHit = Mathf.Abs(Vector3.Magnitude (transform.position - targ.transform.position)) / (1000 + speeds [0]);
 			// screen position
 			Vector3 screenPoint = cameraController.transform.InverseTransformPoint (targ.transform.position);
 			// screen velocity
-			Vector3 velocityPoint = cameraController.transform.InverseTransformPoint (targ.transform.position + velok * timeToHit);
+			Vector3 velocityPoint = cameraController.transform.InverseTransformPoint (targ.transform.position + targVel * timeToHit);
 
 			screenPoint = (screenPoint * 5.55f) / Mathf.Abs(screenPoint.z);
 			velocityPoint = (velocityPoint * 5.55f) / Mathf.Abs(velocityPoint.z);
